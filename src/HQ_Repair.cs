@@ -54,7 +54,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
             else {
                 NO_STORE = mf.GetUserNO_STORE_HQ(Session["LoginUserId"].ToString());
                 DataView dv = new DataView();
-                SqlDataSource1.SelectCommand = "select top 1 NO_STORE from dbo.POS_storedat order by NO_STORE";
+                SqlDataSource1.SelectCommand = "select NO_STORE from dbo.POS_storedat order by NO_STORE limit 1";
                 SqlDataSource1.SelectParameters.Clear();
                 dv = (DataView)SqlDataSource1.Select(DataSourceSelectArguments.Empty);
                 if (dv.Count > 0) {
