@@ -319,7 +319,8 @@ namespace DevExpress.Web.ASPxGridView {
             object dataItem;
             if (index >= 0) dataItem = rows[index];
             else {
-                DataTable dt = rows.Table.Clone();
+                DataTable dt = new DataTable();
+                foreach (DataColumn c in rows.Table.Columns) dt.Columns.Add(c.ColumnName, c.DataType);
                 dt.Rows.Add(dt.NewRow());
                 dataItem = dt.DefaultView[0];
             }

@@ -99,7 +99,7 @@ namespace DevExpress.Web.ASPxEditors {
         }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer) {
-            if (ReadOnly) writer.AddAttribute(HtmlTextWriterAttribute.Disabled, "disabled");
+            if (ReadOnly || !IsEnabled) writer.AddAttribute(HtmlTextWriterAttribute.Disabled, "disabled");
             base.AddAttributesToRender(writer);
         }
     }
