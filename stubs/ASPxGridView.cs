@@ -319,9 +319,13 @@ namespace DevExpress.Web.ASPxGridView {
             object dataItem;
             if (index >= 0) dataItem = rows[index];
             else {
+                //新增列：InitNewRow 給的值
                 DataTable dt = new DataTable();
                 foreach (DataColumn c in rows.Table.Columns) dt.Columns.Add(c.ColumnName, c.DataType);
-                dt.Rows.Add(dt.NewRow());
+                DataRow r = dt.NewRow();
+                Hashtable newValues = ViewState["NewValues"] as Hashtable ?? new Hashtable();
+                foreach (DictionaryEntry v in newValues) r[(string)v.Key] = v.Value;
+                dt.Rows.Add(r);
                 dataItem = dt.DefaultView[0];
             }
             TableRow tr = new TableRow();
@@ -367,6 +371,7 @@ namespace DevExpress.Web.ASPxGridView {
                     foreach (KeyValuePair<GridViewDataColumn, ASPxTextBox> ed in editors) {
                         if (ne.NewValues.Contains(ed.Key.FieldName)) ed.Value.Value = ne.NewValues[ed.Key.FieldName];
                     }
+                    ViewState["NewValues"] = new Hashtable(ne.NewValues);
                     break;
                 case "EDIT":
                     FocusedRowIndex = index;
