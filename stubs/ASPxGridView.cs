@@ -375,7 +375,7 @@ namespace DevExpress.Web.ASPxGridView {
                     break;
                 case "EDIT":
                     FocusedRowIndex = index;
-                    if (StartRowEditing != null) StartRowEditing(this, new ASPxStartRowEditingEventArgs(rows[index][KeyFieldName]));
+                    if (StartRowEditing != null) StartRowEditing(this, new ASPxStartRowEditingEventArgs());
                     ViewState["New"] = false;
                     ViewState["Edit"] = index;
                     DataBind();
@@ -389,19 +389,18 @@ namespace DevExpress.Web.ASPxGridView {
                 case "DELETE":
                     FocusedRowIndex = index;
                     OrderedDictionary keys = new OrderedDictionary { { KeyFieldName, rows[index][KeyFieldName] } };
-                    if (RowDeleting != null) RowDeleting(this, new ASPxDataDeletingEventArgs(keys));
+                    if (RowDeleting != null) RowDeleting(this, new ASPxDataDeletingEventArgs());
                     GetData().Delete(keys, null, (n, ex) => {
-                        if (RowDeleted != null) RowDeleted(this, new ASPxDataDeletedEventArgs(n, ex));
+                        if (RowDeleted != null) RowDeleted(this, new ASPxDataDeletedEventArgs(ex));
                         return true;
                     });
                     DataBind();
                     break;
                 case "EXPAND":
                     FocusedRowIndex = index;
-                    bool expanded = ExpandedRowIndex != index;
-                    ViewState["Expand"] = expanded ? index : -1;
+                    ViewState["Expand"] = ExpandedRowIndex != index ? index : -1;
                     DataBind();
-                    if (DetailRowExpandedChanged != null) DetailRowExpandedChanged(this, new ASPxGridViewDetailRowEventArgs(index, expanded));
+                    if (DetailRowExpandedChanged != null) DetailRowExpandedChanged(this, new ASPxGridViewDetailRowEventArgs(index));
                     break;
                 case "HF":
                     openHeaderFilter = arg[2];
@@ -423,10 +422,7 @@ namespace DevExpress.Web.ASPxGridView {
                 foreach (DictionaryEntry v in ((IBindableTemplate)t.Key.EditItemTemplate).ExtractValues(t.Value)) values[v.Key] = v.Value;
             }
             foreach (KeyValuePair<GridViewDataColumn, ASPxTextBox> ed in editors) values[ed.Key.FieldName] = ed.Value.Value;
-            OrderedDictionary keys = new OrderedDictionary();
-            if (!IsNewRowEditing) keys[KeyFieldName] = rows[EditingRowIndex][KeyFieldName];
-
-            ASPxDataValidationEventArgs ve = new ASPxDataValidationEventArgs(IsNewRowEditing, keys, values);
+            ASPxDataValidationEventArgs ve = new ASPxDataValidationEventArgs(values);
             if (RowValidating != null) RowValidating(this, ve);
             if (ve.Errors.Count > 0 || !string.IsNullOrEmpty(ve.RowError)) {
                 editError.Text = HttpUtility.HtmlEncode(ve.RowError + " " + string.Join(" ", ve.Errors.Values));
@@ -439,20 +435,21 @@ namespace DevExpress.Web.ASPxGridView {
                 if (RowInserting != null) RowInserting(this, ie);
                 GetData().Insert(ie.NewValues, (n, ex) => {
                     error = ex;
-                    if (RowInserted != null) RowInserted(this, new ASPxDataInsertedEventArgs(n, ex));
+                    if (RowInserted != null) RowInserted(this, new ASPxDataInsertedEventArgs(ex));
                     return true;
                 });
             }
             else {
-                ASPxDataUpdatingEventArgs ue = new ASPxDataUpdatingEventArgs(keys, values);
+                ASPxDataUpdatingEventArgs ue = new ASPxDataUpdatingEventArgs(values);
                 if (RowUpdating != null) RowUpdating(this, ue);
+                OrderedDictionary keys = new OrderedDictionary { { KeyFieldName, rows[EditingRowIndex][KeyFieldName] } };
                 GetData().Update(keys, ue.NewValues, null, (n, ex) => {
                     error = ex;
-                    if (RowUpdated != null) RowUpdated(this, new ASPxDataUpdatedEventArgs(n, ex));
+                    if (RowUpdated != null) RowUpdated(this, new ASPxDataUpdatedEventArgs(ex));
                     return true;
                 });
             }
-            if (error != null && editError != null) editError.Text = HttpUtility.HtmlEncode(error.Message);
+            if (error != null) editError.Text = HttpUtility.HtmlEncode(error.Message);
             return error == null;
         }
 
@@ -466,7 +463,7 @@ namespace DevExpress.Web.ASPxGridView {
         protected override void OnPreRender(EventArgs e) {
             base.OnPreRender(e);
             for (int i = 0; i < dataRows.Count; i++) {
-                ASPxGridViewTableRowEventArgs re = new ASPxGridViewTableRowEventArgs(dataRows[i], i, rows[i][KeyFieldName]);
+                ASPxGridViewTableRowEventArgs re = new ASPxGridViewTableRowEventArgs(dataRows[i], rows[i][KeyFieldName]);
                 if (HtmlRowCreated != null) HtmlRowCreated(this, re);
                 if (HtmlRowPrepared != null) HtmlRowPrepared(this, re);
                 foreach (GridViewDataColumn dc in DataColumns) {

@@ -90,7 +90,6 @@ namespace DevExpress.Web.ASPxEditors {
 
         public override string Text {
             get { EnsureDataBound(); return base.Text; }
-            set { base.Text = value; }
         }
 
         protected override void PerformDataBinding(System.Collections.IEnumerable dataSource) {

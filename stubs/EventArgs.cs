@@ -25,14 +25,10 @@ namespace DevExpress.Web.Data {
     public class ASPxDataValidationEventArgs : EventArgs {
         private Dictionary<GridViewColumn, string> errors = new Dictionary<GridViewColumn, string>();
 
-        public ASPxDataValidationEventArgs(bool isNewRow, OrderedDictionary keys, OrderedDictionary newValues) {
-            IsNewRow = isNewRow;
-            Keys = keys;
+        public ASPxDataValidationEventArgs(OrderedDictionary newValues) {
             NewValues = newValues;
         }
 
-        public bool IsNewRow { get; private set; }
-        public OrderedDictionary Keys { get; private set; }
         public OrderedDictionary NewValues { get; private set; }
         public Dictionary<GridViewColumn, string> Errors { get { return errors; } }
         public string RowError { get; set; }
@@ -47,50 +43,34 @@ namespace DevExpress.Web.Data {
     }
 
     public class ASPxDataUpdatingEventArgs : ASPxDataInsertingEventArgs {
-        public ASPxDataUpdatingEventArgs(OrderedDictionary keys, OrderedDictionary newValues) : base(newValues) {
-            Keys = keys;
-        }
-
-        public OrderedDictionary Keys { get; private set; }
+        public ASPxDataUpdatingEventArgs(OrderedDictionary newValues) : base(newValues) { }
     }
 
     public class ASPxDataDeletingEventArgs : EventArgs {
-        public ASPxDataDeletingEventArgs(OrderedDictionary keys) {
-            Keys = keys;
-        }
-
-        public OrderedDictionary Keys { get; private set; }
     }
 
-    //資料來源執行後：筆數與例外
+    //資料來源執行後的例外
     public class ASPxDataBaseUpdatedEventArgs : EventArgs {
-        public ASPxDataBaseUpdatedEventArgs(int affectedRecords, Exception exception) {
-            AffectedRecords = affectedRecords;
+        public ASPxDataBaseUpdatedEventArgs(Exception exception) {
             Exception = exception;
         }
 
-        public int AffectedRecords { get; private set; }
         public Exception Exception { get; private set; }
     }
 
     public class ASPxDataInsertedEventArgs : ASPxDataBaseUpdatedEventArgs {
-        public ASPxDataInsertedEventArgs(int affectedRecords, Exception exception) : base(affectedRecords, exception) { }
+        public ASPxDataInsertedEventArgs(Exception exception) : base(exception) { }
     }
 
     public class ASPxDataUpdatedEventArgs : ASPxDataBaseUpdatedEventArgs {
-        public ASPxDataUpdatedEventArgs(int affectedRecords, Exception exception) : base(affectedRecords, exception) { }
+        public ASPxDataUpdatedEventArgs(Exception exception) : base(exception) { }
     }
 
     public class ASPxDataDeletedEventArgs : ASPxDataBaseUpdatedEventArgs {
-        public ASPxDataDeletedEventArgs(int affectedRecords, Exception exception) : base(affectedRecords, exception) { }
+        public ASPxDataDeletedEventArgs(Exception exception) : base(exception) { }
     }
 
     public class ASPxStartRowEditingEventArgs : EventArgs {
-        public ASPxStartRowEditingEventArgs(object editingKeyValue) {
-            EditingKeyValue = editingKeyValue;
-        }
-
-        public object EditingKeyValue { get; private set; }
     }
 }
 
@@ -113,25 +93,21 @@ namespace DevExpress.Web.ASPxGridView {
     }
 
     public class ASPxGridViewDetailRowEventArgs : EventArgs {
-        public ASPxGridViewDetailRowEventArgs(int visibleIndex, bool expanded) {
+        public ASPxGridViewDetailRowEventArgs(int visibleIndex) {
             VisibleIndex = visibleIndex;
-            Expanded = expanded;
         }
 
         public int VisibleIndex { get; private set; }
-        public bool Expanded { get; private set; }
     }
 
     public class ASPxGridViewTableRowEventArgs : EventArgs {
-        public ASPxGridViewTableRowEventArgs(TableRow row, int visibleIndex, object keyValue) {
+        public ASPxGridViewTableRowEventArgs(TableRow row, object keyValue) {
             Row = row;
-            VisibleIndex = visibleIndex;
             KeyValue = keyValue;
         }
 
         public TableRow Row { get; private set; }
         public GridViewRowType RowType { get { return GridViewRowType.Data; } }
-        public int VisibleIndex { get; private set; }
         public object KeyValue { get; private set; }
     }
 
@@ -162,7 +138,6 @@ namespace DevExpress.Web.ASPxGridView {
     //標題篩選的一個值：顯示文字與篩選條件 (DataView RowFilter 語法)
     public class ASPxGridViewHeaderFilterValue {
         public string DisplayText { get; set; }
-        public string Value { get; set; }
         public string Query { get; set; }
     }
 
@@ -177,7 +152,7 @@ namespace DevExpress.Web.ASPxGridView {
         public List<ASPxGridViewHeaderFilterValue> Values { get { return values; } }
 
         public void AddValue(string displayText, string value, string query) {
-            values.Add(new ASPxGridViewHeaderFilterValue { DisplayText = displayText, Value = value, Query = query });
+            values.Add(new ASPxGridViewHeaderFilterValue { DisplayText = displayText, Query = query });
         }
     }
 }
