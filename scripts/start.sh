@@ -9,7 +9,7 @@ mkdir -p run /var/lib/hq_repair/uploads
 : > run/line.log
 pkill -f stubs/linenotify/server.py || true
 pkill -f fastcgi-mono-server4 || true
-[ -f run/nginx.pid ] && kill "$(cat run/nginx.pid)" 2>/dev/null || true
+pkill -f "c scripts/nginx.conf" || true
 sleep 1
 nohup python3 stubs/linenotify/server.py 8091 run/line.log > run/line.out 2>&1 &
 nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9090 > run/fastcgi.log 2>&1 &
