@@ -48,6 +48,19 @@ public class EditTests {
     }
 
     [Fact]
+    public void Delete_LineRefusedIsCountedAndListed() {
+        Db.Exec("update dbo.LineNotify set access_token='' where CREATE_ID='store1'");
+        try {
+            Browser b = Browser.Login("store1", "store123").Get("HQ_Repair.aspx?Sel=HQ_Repair").Command("DELETE|0");
+            Assert.Contains("刪除完成，LINE發送訊息<發送完成，成功 0 筆，失敗 1 筆。>。", b.Alerts);
+            Assert.Contains("Invalid access token", b.Alerts);
+        }
+        finally {
+            Db.Exec("update dbo.LineNotify set access_token='TOKEN-STORE1' where CREATE_ID='store1'");
+        }
+    }
+
+    [Fact]
     public void Add_MissingFieldsKeepsFormOpen() {
         Browser b = Browser.Login("store1", "store123").Get("HQ_Repair.aspx?Sel=HQ_Repair").Command("NEW");
         b.Post(new Dictionary<string, string> { { Form + "DXEditor_RP_DESC", "說明" } }, "ASPxGridView1", "UPDATE");
