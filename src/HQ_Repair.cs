@@ -54,7 +54,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
             else {
                 NO_STORE = mf.GetUserNO_STORE_HQ(Session["LoginUserId"].ToString());
                 DataView dv = new DataView();
-                SqlDataSource1.SelectCommand = "select NO_STORE from dbo.POS_storedat order by NO_STORE limit 1";
+                SqlDataSource1.SelectCommand = "select NO_STORE from dbo.POS_storedat order by NO_STORE offset 0 rows fetch next 1 rows only";
                 SqlDataSource1.SelectParameters.Clear();
                 dv = (DataView)SqlDataSource1.Select(DataSourceSelectArguments.Empty);
                 if (dv.Count > 0) {
@@ -901,7 +901,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
             }
             else {
                 string FILES = string.Empty;
-                FILES = mf.ISDBNULLT(ASPxGridView1.GetRowValues(ASPxGridView1.FocusedRowIndex, "FILES"));
+                FILES = mf.ISDBNULLT(ASPxGridView1.GetRowValues(ASPxGridView1.EditingRowVisibleIndex, "FILES"));
                 if (FILES.Length > 0) {
                     try {
                         JObject values = JObject.Parse(FILES);
@@ -980,6 +980,9 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 fileName = FileUpload1.FileName;
             }
 
+            if (File.Exists(ABSPath + fileName)) {
+                fileName = System.DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_" + fileName;  //同名檔案已存在，不覆蓋
+            }
             FileUpload1.SaveAs(ABSPath + fileName);
 
             DevExpress.Web.ASPxEditors.ASPxTextBox ASPxTextBox1 = FindControl<DevExpress.Web.ASPxEditors.ASPxTextBox>(popupControl, "ASPxTextBox1");
@@ -1200,7 +1203,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 dblib.HQ_Repair HQ_Repair = new dblib.HQ_Repair();
 
                 DevExpress.Web.ASPxGridView.ASPxGridView ASPxGridView1 = FindControl<DevExpress.Web.ASPxGridView.ASPxGridView>("ASPxGridView1");
-                HQ_Repair.MsgId = ASPxGridView1.GetRowValues(ASPxGridView1.FocusedRowIndex, "MsgId").ToString();
+                HQ_Repair.MsgId = e.Keys["MsgId"].ToString();
                 Boolean chkHQ_Repair = false;
 
                 try {
@@ -1357,7 +1360,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
 
         DevExpress.Web.ASPxGridView.ASPxGridView ASPxGridView1 = FindControl<DevExpress.Web.ASPxGridView.ASPxGridView>("ASPxGridView1");
         dblib.HQ_Repair HQ_Repair = new dblib.HQ_Repair { };
-        HQ_Repair.NO_STORE = ASPxGridView1.GetRowValues(ASPxGridView1.FocusedRowIndex, new string[] { "NO_STORE" }).ToString();
+        HQ_Repair.NO_STORE = ASPxGridView1.GetRowValuesByKeyValue(e.Keys["MsgId"], new string[] { "NO_STORE" }).ToString();
 
         #region 發送LINE訊息
         #region 通知狀態
@@ -1468,7 +1471,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 dblib.HQ_Repair sHQ_Repair = new dblib.HQ_Repair();
 
                 ASPxGridView1 = FindControl<DevExpress.Web.ASPxGridView.ASPxGridView>("ASPxGridView1");
-                sHQ_Repair.MsgId = ASPxGridView1.GetRowValues(ASPxGridView1.FocusedRowIndex, new string[] { "MsgId" }).ToString();
+                sHQ_Repair.MsgId = e.Keys["MsgId"].ToString();
                 Boolean chkHQ_Repair = false;
 
                 try {

@@ -156,7 +156,7 @@ namespace DevExpress.Web.ASPxGridView {
             get { return (bool?)ViewState["New"] ?? false; }
         }
 
-        private int EditingRowIndex {
+        public int EditingRowVisibleIndex {
             get { return (int?)ViewState["Edit"] ?? -1; }
         }
 
@@ -259,7 +259,7 @@ namespace DevExpress.Web.ASPxGridView {
                         td.Text = HttpUtility.HtmlEncode(DisplayText(rows[i][dc.FieldName]));
                     }
                 }
-                if (i == EditingRowIndex) AddEditForm(i);
+                if (i == EditingRowVisibleIndex) AddEditForm(i);
                 if (i == ExpandedRowIndex && templates.DetailRow != null) {
                     detailRow = new TableRow();
                     table.Rows.Add(detailRow);
@@ -389,7 +389,7 @@ namespace DevExpress.Web.ASPxGridView {
                 case "DELETE":
                     FocusedRowIndex = index;
                     OrderedDictionary keys = new OrderedDictionary { { KeyFieldName, rows[index][KeyFieldName] } };
-                    if (RowDeleting != null) RowDeleting(this, new ASPxDataDeletingEventArgs());
+                    if (RowDeleting != null) RowDeleting(this, new ASPxDataDeletingEventArgs(keys));
                     GetData().Delete(keys, null, (n, ex) => {
                         if (RowDeleted != null) RowDeleted(this, new ASPxDataDeletedEventArgs(ex));
                         return true;
@@ -442,10 +442,10 @@ namespace DevExpress.Web.ASPxGridView {
             else {
                 ASPxDataUpdatingEventArgs ue = new ASPxDataUpdatingEventArgs(values);
                 if (RowUpdating != null) RowUpdating(this, ue);
-                OrderedDictionary keys = new OrderedDictionary { { KeyFieldName, rows[EditingRowIndex][KeyFieldName] } };
+                OrderedDictionary keys = new OrderedDictionary { { KeyFieldName, rows[EditingRowVisibleIndex][KeyFieldName] } };
                 GetData().Update(keys, ue.NewValues, null, (n, ex) => {
                     error = ex;
-                    if (RowUpdated != null) RowUpdated(this, new ASPxDataUpdatedEventArgs(ex));
+                    if (RowUpdated != null) RowUpdated(this, new ASPxDataUpdatedEventArgs(keys, ex));
                     return true;
                 });
             }

@@ -47,6 +47,11 @@ namespace DevExpress.Web.Data {
     }
 
     public class ASPxDataDeletingEventArgs : EventArgs {
+        public ASPxDataDeletingEventArgs(OrderedDictionary keys) {
+            Keys = keys;
+        }
+
+        public OrderedDictionary Keys { get; private set; }
     }
 
     //資料來源執行後的例外
@@ -63,7 +68,11 @@ namespace DevExpress.Web.Data {
     }
 
     public class ASPxDataUpdatedEventArgs : ASPxDataBaseUpdatedEventArgs {
-        public ASPxDataUpdatedEventArgs(Exception exception) : base(exception) { }
+        public ASPxDataUpdatedEventArgs(OrderedDictionary keys, Exception exception) : base(exception) {
+            Keys = keys;
+        }
+
+        public OrderedDictionary Keys { get; private set; }
     }
 
     public class ASPxDataDeletedEventArgs : ASPxDataBaseUpdatedEventArgs {

@@ -90,6 +90,17 @@ public class EditTests {
     }
 
     [Fact]
+    public void Edit_AnotherRowFocusedKeepsEditedRow() {
+        //修改 R1 時展開 R2 (焦點列換成 R2)，表單與通知仍是 R1
+        Browser b = Browser.Login("hq", "hq123").Get("HQ_Repair.aspx?Sel=HQ_Repair").Command("EDIT|0").Command("EXPAND|1");
+        Assert.Equal("a.jpg", Browser.Attr(b.Tag("tbFILES1"), "value"));
+        string line = Db.LineSince(() => b.Post(new Dictionary<string, string> { { Form + "DXEditor_RP_DESC", "已派員" } }, "ASPxGridView1", "UPDATE"));
+        Assert.Equal("已派員", Db.Value("select RP_DESC from dbo.HQ_Repair where MsgId='R1'"));
+        Assert.Contains("a.jpg", (string)Db.Value("select FILES from dbo.HQ_Repair where MsgId='R1'"));
+        Assert.Contains("【報修編號】100000000001", line);
+    }
+
+    [Fact]
     public void Delete_RemovesRowAndSendsLine() {
         Browser b = Browser.Login("store1", "store123").Get("HQ_Repair.aspx?Sel=HQ_Repair");
         string line = Db.LineSince(() => b.Command("DELETE|0"));

@@ -32,6 +32,18 @@ public class UploadTests {
     }
 
     [Fact]
+    public void Upload_SameNameKeepsEarlierFile() {
+        Browser b = Browser.Login("store1", "store123").Get("HQ_Repair.aspx?Sel=HQ_Repair").Command("NEW");
+        string name = "t" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".txt";
+        b.Post(new Dictionary<string, string> { { "btnFileUpload", "上傳" } }, fileName: name, file: Encoding.UTF8.GetBytes("第一張"));
+        b.Post(new Dictionary<string, string> { { "btnFileUpload", "上傳" } }, fileName: name, file: Encoding.UTF8.GetBytes("第二張"));
+        string second = Browser.Attr(b.Tag("ASPxTextBox1"), "value");
+        Assert.NotEqual(name, second);
+        Assert.Equal("第一張", new Browser().Get("uploads/" + name).Html);
+        Assert.Equal("第二張", new Browser().Get("uploads/" + second).Html);
+    }
+
+    [Fact]
     public void Upload_WithoutFileAlerts() {
         Browser b = Browser.Login("store1", "store123").Get("HQ_Repair.aspx?Sel=HQ_Repair").Command("NEW");
         b.Post(new Dictionary<string, string> { { "btnFileUpload", "上傳" } });
