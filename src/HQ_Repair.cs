@@ -25,9 +25,9 @@ public partial class HQ_Repair : System.Web.UI.Page {
 
     #endregion
 
-    private string COSNT_L1 = "1";      //一般使用者
-    private string COSNT_L2 = "2";      //關鍵字
-    private string COSNT_L3 = "3";      //試算報表
+    private string CONST_L1 = "1";      //一般使用者
+    private string CONST_L2 = "2";      //關鍵字
+    private string CONST_L3 = "3";      //試算報表
 
     protected void Page_Load(object sender, EventArgs e) {
         mainlib.mainfunc mf = new mainlib.mainfunc();
@@ -302,7 +302,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         USER_NAME = "",     //登入名稱
                         USER_DEPT = "",     //所屬部門
                         USER_MEMO = "",     //主管備註
-                        USER_PREM = Convert.ToInt16(COSNT_L1),     //最高權限, 目前分為:[1]一般使用者 [2]關鍵字 [3]試算報表
+                        USER_PREM = Convert.ToInt16(CONST_L1),     //最高權限, 目前分為:[1]一般使用者 [2]關鍵字 [3]試算報表
                         CREATE_ID = "",     //建立者
                         CREATE_DT = DateTime.Now,       //建立日期
                         NO_STORE = "",      //所屬編號
@@ -563,14 +563,14 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 Int32 LinkBtn = 100;
                 Int32 LinkBtn_I = 0;
                 for (Int32 i = 0; i < 5; i++) {
-                    string LinkBtnText = string.Empty;
+                    string LinkBtnID = string.Empty;
                     string LinkBtnFILES = string.Empty;
                     string ShowFILES = string.Empty;
                     string CreateFILES = string.Empty;
 
                     if (i == 0) { 
                         if (strFILES1.Length > 0) {
-                            LinkBtnText = string.Format("ASPxHyperLink{0}", LinkBtn);
+                            LinkBtnID = string.Format("ASPxHyperLink{0}", LinkBtn);
                             LinkBtnFILES = strFILES1;
                             ShowFILES = string.Format("{0}{1}", REPAIRPath1, strFILES1);
                             LinkBtn_I += 1;
@@ -578,7 +578,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                     }
                     else if (i == 1) {
                         if (strFILES2.Length > 0) {
-                            LinkBtnText = string.Format("ASPxHyperLink{0}", LinkBtn);
+                            LinkBtnID = string.Format("ASPxHyperLink{0}", LinkBtn);
                             LinkBtnFILES = strFILES2;
                             ShowFILES = string.Format("{0}{1}", REPAIRPath1, strFILES2);
                             LinkBtn_I += 1;
@@ -586,7 +586,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                     }
                     else if (i == 2) {
                         if (strFILES3.Length > 0) {
-                            LinkBtnText = string.Format("ASPxHyperLink{0}", LinkBtn);
+                            LinkBtnID = string.Format("ASPxHyperLink{0}", LinkBtn);
                             LinkBtnFILES = strFILES3;
                             ShowFILES = string.Format("{0}{1}", REPAIRPath1, strFILES3);
                             LinkBtn_I += 1;
@@ -594,7 +594,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                     }
                     else if (i == 3) {
                         if (strFILES4.Length > 0) {
-                            LinkBtnText = string.Format("ASPxHyperLink{0}", LinkBtn);
+                            LinkBtnID = string.Format("ASPxHyperLink{0}", LinkBtn);
                             LinkBtnFILES = strFILES4;
                             ShowFILES = string.Format("{0}{1}", REPAIRPath1, strFILES4);
                             LinkBtn_I += 1;
@@ -603,18 +603,18 @@ public partial class HQ_Repair : System.Web.UI.Page {
                     else if (i == 4) {
                         if (strFILES5.Length > 0)
                         {
-                            LinkBtnText = string.Format("ASPxHyperLink{0}", LinkBtn);
+                            LinkBtnID = string.Format("ASPxHyperLink{0}", LinkBtn);
                             LinkBtnFILES = strFILES5;
                             ShowFILES = string.Format("{0}{1}", REPAIRPath1, strFILES5);
                             LinkBtn_I += 1;
                         }
                     }
 
-                    if (LinkBtnText.Length > 0) {
+                    if (LinkBtnID.Length > 0) {
                         DevExpress.Web.ASPxEditors.ASPxHyperLink hLink = new DevExpress.Web.ASPxEditors.ASPxHyperLink();
                         hLink.CssPostfix = "button";
                         hLink.CssClass = "button mail icon";
-                        hLink.ID = LinkBtnText;
+                        hLink.ID = LinkBtnID;
                         hLink.Text = LinkBtnFILES;
                         hLink.NavigateUrl = ShowFILES;
                         hLink.Target = "_blank";
@@ -820,12 +820,12 @@ public partial class HQ_Repair : System.Web.UI.Page {
         if (e.Column.FieldName == "RP_FACTORY") {
             e.Values.Clear();
 
-            DataView STORE_NO_dv = new DataView();
+            DataView UNIT_NAME_dv = new DataView();
             SqlDataSource1.SelectCommand = "select UNIT_NAME from dbo.SYS_factory order by UNIT_NAME";
             SqlDataSource1.SelectParameters.Clear();
-            STORE_NO_dv = (DataView)SqlDataSource1.Select(DataSourceSelectArguments.Empty);
-            if (STORE_NO_dv.Count > 0) {
-                DataTable dt = STORE_NO_dv.ToTable();
+            UNIT_NAME_dv = (DataView)SqlDataSource1.Select(DataSourceSelectArguments.Empty);
+            if (UNIT_NAME_dv.Count > 0) {
+                DataTable dt = UNIT_NAME_dv.ToTable();
                 foreach (DataRow dr in dt.Rows) {
                     foreach (DataColumn dc in dt.Columns) {
                         e.AddValue(string.Format("{0}", dr[dc].ToString()), string.Empty, string.Format("[RP_FACTORY] = '{0}'", dr[dc].ToString()));
@@ -892,12 +892,12 @@ public partial class HQ_Repair : System.Web.UI.Page {
         String strFILES4 = string.Empty;
         String strFILES5 = string.Empty;
 
-        String tt = string.Empty;
+        String fileName = string.Empty;
 
         DevExpress.Web.ASPxGridView.ASPxGridView ASPxGridView1 = FindControl<DevExpress.Web.ASPxGridView.ASPxGridView>("ASPxGridView1");
         if (ASPxGridView1 != null) {
             if (ASPxGridView1.IsNewRowEditing) {
-                tt = "";
+                fileName = "";
             }
             else {
                 string FILES = string.Empty;
@@ -940,24 +940,24 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 }
                
                 if (id.Equals("tbFILES1")) {
-                    tt = strFILES1;
+                    fileName = strFILES1;
                 }
                 if (id.Equals("tbFILES2")) {
-                    tt = strFILES2;
+                    fileName = strFILES2;
                 }
                 if (id.Equals("tbFILES3")) {
-                    tt = strFILES3;
+                    fileName = strFILES3;
                 }
                 if (id.Equals("tbFILES4")) {
-                    tt = strFILES4;
+                    fileName = strFILES4;
                 }
                 if (id.Equals("tbFILES5")) {
-                    tt = strFILES5;
+                    fileName = strFILES5;
                 }
             }
         }
 
-        return tt;
+        return fileName;
     }
     protected void btnFileUpload_Click(object sender, EventArgs e) {
         mainlib.mainfunc mf = new mainlib.mainfunc();
@@ -1146,7 +1146,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         USER_NAME = "",     //登入名稱
                         USER_DEPT = "",     //所屬部門
                         USER_MEMO = "",     //主管備註
-                        USER_PREM = Convert.ToInt16(COSNT_L1),     //最高權限, 目前分為:[1]一般使用者 [2]關鍵字 [3]試算報表
+                        USER_PREM = Convert.ToInt16(CONST_L1),     //最高權限, 目前分為:[1]一般使用者 [2]關鍵字 [3]試算報表
                         CREATE_ID = "",     //建立者
                         CREATE_DT = DateTime.Now,       //建立日期
                         NO_STORE = "",      //所屬編號
@@ -1342,10 +1342,10 @@ public partial class HQ_Repair : System.Web.UI.Page {
 
         DevExpress.Web.ASPxGridView.ASPxGridView ASPxGridView1 = (DevExpress.Web.ASPxGridView.ASPxGridView)sender;
         if (ASPxGridView1 != null && e.RowType == DevExpress.Web.ASPxGridView.GridViewRowType.Data) {
-            DateTime RP_EXPIRYTToDay = DateTime.Now;
+            DateTime RP_EXPIRYToDay = DateTime.Now;
             DateTime RP_EXPIRY = Convert.ToDateTime(ASPxGridView1.GetRowValuesByKeyValue(e.KeyValue, "RP_EXPIRY"));
             string RP_STATUS = mf.ISDBNULLT(ASPxGridView1.GetRowValuesByKeyValue(e.KeyValue, "RP_STATUS"));
-            int intRP_EXPIRY = new TimeSpan(RP_EXPIRY.Ticks - RP_EXPIRYTToDay.Ticks).Days;
+            int intRP_EXPIRY = new TimeSpan(RP_EXPIRY.Ticks - RP_EXPIRYToDay.Ticks).Days;
             if (intRP_EXPIRY < 0) {
                 if (RP_STATUS.Equals("提出") || RP_STATUS.Equals("處理中")) {
                     e.Row.ForeColor = System.Drawing.Color.Red;
@@ -1415,7 +1415,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         USER_NAME = "",     //登入名稱
                         USER_DEPT = "",     //所屬部門
                         USER_MEMO = "",     //主管備註
-                        USER_PREM = Convert.ToInt16(COSNT_L1),     //最高權限, 目前分為:[1]一般使用者 [2]關鍵字 [3]試算報表
+                        USER_PREM = Convert.ToInt16(CONST_L1),     //最高權限, 目前分為:[1]一般使用者 [2]關鍵字 [3]試算報表
                         CREATE_ID = "",     //建立者
                         CREATE_DT = DateTime.Now,       //建立日期
                         NO_STORE = "",      //所屬編號
