@@ -41,7 +41,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 return;
             }
 
-            deBEGDT.Date = System.Convert.ToDateTime(System.DateTime.Now.AddDays(-System.DateTime.Now.Day + 1));
+            deBEGDT.Date = System.DateTime.Now.AddDays(-System.DateTime.Now.Day + 1);
             deENDDT.Date = System.DateTime.Now.AddMonths(1).AddDays(-System.DateTime.Now.AddMonths(1).Day);
 
             string NO_STORE = mf.GetUserNO_STORE(Session["LoginUserId"].ToString());
@@ -246,7 +246,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
             strFILES = strFILES.Remove(index, 1).Insert(index, "}");
             #endregion
 
-            e.NewValues["FILES"] = strFILES.ToString();
+            e.NewValues["FILES"] = strFILES;
             #endregion
         }
 
@@ -275,7 +275,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 LINE_clientdoc_d.CREATE_DT = Convert.ToDateTime(aa.CREATE_DT);
 
                 if (LINE_clientdoc_d.PROC_GROUP.Length > 0) {
-                    string[] arrPROC_GROUP = LINE_clientdoc_d.PROC_GROUP.ToString().Split(',');
+                    string[] arrPROC_GROUP = LINE_clientdoc_d.PROC_GROUP.Split(',');
                     foreach (string PROC_GROUP in arrPROC_GROUP) {
                         if (PROC_GROUP.Equals("新增")) {
                             HQUSER.Add(LINE_clientdoc_d.Client_ID);
@@ -334,7 +334,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         sysdat.IMG = mf.ISDBNULLT(aa.IMG);
                         sysdat.Client_ID = mf.ISDBNULLT(aa.Client_ID);
 
-                        string[] arrClient_ID = sysdat.Client_ID.ToString().Split(',');
+                        string[] arrClient_ID = sysdat.Client_ID.Split(',');
                         foreach (string cs in arrClient_ID) {
                             if (cs.Equals(HQUSER[USERDAT_I]) && sysdat.NO_STORE.Equals(e.NewValues["NO_STORE"])) {
                                 string strPUSER = string.Format("{0},{1},", HQUSER[USERDAT_I], sysdat.USER_ID);
@@ -407,7 +407,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
 
                 string MEMOINFO2 = string.Empty;
                 for (Int32 j = 0; j < USERDAT.Count; j++) {
-                    string[] item = USERDAT[j].ToString().Split(',');
+                    string[] item = USERDAT[j].Split(',');
 
                     string strClient_ID = item[0];
                     string strUSER_ID = item[1];
@@ -417,7 +417,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                     LineNotify.authorize_code = "";          //驗證碼
                     LineNotify.Client_ID = strClient_ID;     //LINE申請服務識別碼
                     LineNotify.CREATE_ID = strUSER_ID;       //建立者
-                    LineNotify.CREATE_DT = Convert.ToDateTime(DateTime.Now);   //建立日期
+                    LineNotify.CREATE_DT = DateTime.Now;   //建立日期
                     Int32 LineNOTIFY_result = 0;
                     var p = (from b in db.LineNotify
                              where b.Client_ID == LineNotify.Client_ID &&
@@ -455,7 +455,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                     String todoItem = "";
                     todoItem += String.Format("新增完成，LINE發送訊息<{0}>。", String.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", Success_Number, Failure_number)) +  System.Environment.NewLine;
                     for (Int32 j = 0; j < list.Count; j++) {
-                        todoItem += list[j].ToString() + System.Environment.NewLine;
+                        todoItem += list[j] + System.Environment.NewLine;
                     }
                     (sender as DevExpress.Web.ASPxGridView.ASPxGridView).JSProperties["cpUpdatedMessage"] = todoItem;
                 }
@@ -498,7 +498,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
             strFILES = strFILES.Remove(index, 1).Insert(index, "}");
             #endregion
 
-            e.NewValues["FILES"] = strFILES.ToString();
+            e.NewValues["FILES"] = strFILES;
             #endregion
         }
     }
@@ -523,7 +523,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
             if (FILES.Length > 0) {
                 try {
                     JObject values = JObject.Parse(FILES);
-                    string[] itemFields = values.Properties().Select(item => item.Name.ToString()).ToArray();
+                    string[] itemFields = values.Properties().Select(item => item.Name).ToArray();
                     string[] itemValues = values.Properties().Select(item => item.Value.ToString()).ToArray();
 
                     for (int i = 0; i < values.Count; i++) {
@@ -686,7 +686,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                     try
                     {
                         JObject values = JObject.Parse(FILES);
-                        string[] itemFields = values.Properties().Select(item => item.Name.ToString()).ToArray();
+                        string[] itemFields = values.Properties().Select(item => item.Name).ToArray();
                         string[] itemValues = values.Properties().Select(item => item.Value.ToString()).ToArray();
 
                         if (values.Count > 0)
@@ -905,7 +905,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 if (FILES.Length > 0) {
                     try {
                         JObject values = JObject.Parse(FILES);
-                        string[] itemFields = values.Properties().Select(item => item.Name.ToString()).ToArray();
+                        string[] itemFields = values.Properties().Select(item => item.Name).ToArray();
                         string[] itemValues = values.Properties().Select(item => item.Value.ToString()).ToArray();
 
                         for (int i = 0; i < values.Count; i++) {
@@ -966,7 +966,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
         DevExpress.Web.ASPxPopupControl.ASPxPopupControl popupControl = this.FindControl<DevExpress.Web.ASPxPopupControl.ASPxPopupControl>("ASPxPopupControl1");
         System.Web.UI.WebControls.FileUpload FileUpload1 = FindControl<System.Web.UI.WebControls.FileUpload>(popupControl, "FileUpload1");
         System.Web.HttpBrowserCapabilities sBrowser = Request.Browser;
-        string strBrowserName = sBrowser.Browser.ToString();//瀏覽器種類
+        string strBrowserName = sBrowser.Browser;//瀏覽器種類
 
         //IE → InternetExplorer，MozillaFirefox → Firefox
         if (FileUpload1.HasFile) {
@@ -1118,7 +1118,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 LINE_clientdoc_d.CREATE_DT = Convert.ToDateTime(aa.CREATE_DT);
 
                 if (LINE_clientdoc_d.PROC_GROUP.Length > 0) {
-                    string[] arrPROC_GROUP = LINE_clientdoc_d.PROC_GROUP.ToString().Split(',');
+                    string[] arrPROC_GROUP = LINE_clientdoc_d.PROC_GROUP.Split(',');
                     foreach (string PROC_GROUP in arrPROC_GROUP) {
                         if (PROC_GROUP.Equals("修改")) {
                             HQUSER.Add(LINE_clientdoc_d.Client_ID);
@@ -1178,7 +1178,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         sysdat.IMG = mf.ISDBNULLT(aa.IMG);
                         sysdat.Client_ID = mf.ISDBNULLT(aa.Client_ID);
 
-                        string[] arrClient_ID = sysdat.Client_ID.ToString().Split(',');
+                        string[] arrClient_ID = sysdat.Client_ID.Split(',');
                         foreach (string cs in arrClient_ID) {
                             if (cs.Equals(HQUSER[USERDAT_I]) && sysdat.NO_STORE.Equals(NO_STORE)) {
                                 string strPUSER = string.Format("{0},{1},", HQUSER[USERDAT_I], sysdat.USER_ID);
@@ -1202,7 +1202,6 @@ public partial class HQ_Repair : System.Web.UI.Page {
             try {
                 dblib.HQ_Repair HQ_Repair = new dblib.HQ_Repair();
 
-                DevExpress.Web.ASPxGridView.ASPxGridView ASPxGridView1 = FindControl<DevExpress.Web.ASPxGridView.ASPxGridView>("ASPxGridView1");
                 HQ_Repair.MsgId = e.Keys["MsgId"].ToString();
                 Boolean chkHQ_Repair = false;
 
@@ -1273,7 +1272,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
 
                     string MEMOINFO2 = string.Empty;
                     for (Int32 j = 0; j < USERDAT.Count; j++) {
-                        string[] item = USERDAT[j].ToString().Split(',');
+                        string[] item = USERDAT[j].Split(',');
 
                         string strClient_ID = item[0];
                         string strUSER_ID = item[1];
@@ -1283,7 +1282,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         LineNotify.authorize_code = "";          //驗證碼
                         LineNotify.Client_ID = strClient_ID;     //LINE申請服務識別碼
                         LineNotify.CREATE_ID = strUSER_ID;       //建立者
-                        LineNotify.CREATE_DT = Convert.ToDateTime(DateTime.Now);   //建立日期
+                        LineNotify.CREATE_DT = DateTime.Now;   //建立日期
                         Int32 LineNOTIFY_result = 0;
                         var p = (from b in db.LineNotify
                                  where b.Client_ID == LineNotify.Client_ID &&
@@ -1322,7 +1321,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         String todoItem = "";
                         todoItem += String.Format("異動完成，LINE發送訊息<{0}>。", String.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", Success_Number, Failure_number)) + System.Environment.NewLine;
                         for (Int32 j = 0; j < list.Count; j++) {
-                            todoItem += list[j].ToString() + System.Environment.NewLine;
+                            todoItem += list[j] + System.Environment.NewLine;
                         }
 
                         if (e.Exception == null)
@@ -1388,7 +1387,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 LINE_clientdoc_d.CREATE_DT = Convert.ToDateTime(aa.CREATE_DT);
 
                 if (LINE_clientdoc_d.PROC_GROUP.Length > 0) {
-                    string[] arrPROC_GROUP = LINE_clientdoc_d.PROC_GROUP.ToString().Split(',');
+                    string[] arrPROC_GROUP = LINE_clientdoc_d.PROC_GROUP.Split(',');
                     foreach (string PROC_GROUP in arrPROC_GROUP) {
                         if (PROC_GROUP.Equals("刪除")) {
                             HQUSER.Add(LINE_clientdoc_d.Client_ID);
@@ -1447,7 +1446,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         sysdat.IMG = mf.ISDBNULLT(aa.IMG);
                         sysdat.Client_ID = mf.ISDBNULLT(aa.Client_ID);
 
-                        string[] arrClient_ID = sysdat.Client_ID.ToString().Split(',');
+                        string[] arrClient_ID = sysdat.Client_ID.Split(',');
                         foreach (string cs in arrClient_ID) {
                             if (cs.Equals(HQUSER[USERDAT_I]) && sysdat.NO_STORE.Equals(HQ_Repair.NO_STORE)) {
                                 string strPUSER = string.Format("{0},{1},", HQUSER[USERDAT_I], sysdat.USER_ID);
@@ -1470,7 +1469,6 @@ public partial class HQ_Repair : System.Web.UI.Page {
             try {
                 dblib.HQ_Repair sHQ_Repair = new dblib.HQ_Repair();
 
-                ASPxGridView1 = FindControl<DevExpress.Web.ASPxGridView.ASPxGridView>("ASPxGridView1");
                 sHQ_Repair.MsgId = e.Keys["MsgId"].ToString();
                 Boolean chkHQ_Repair = false;
 
@@ -1542,7 +1540,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
 
                     string MEMOINFO2 = string.Empty;
                     for (Int32 j = 0; j < USERDAT.Count; j++) {
-                        string[] item = USERDAT[j].ToString().Split(',');
+                        string[] item = USERDAT[j].Split(',');
 
                         string strClient_ID = item[0];
                         string strUSER_ID = item[1];
@@ -1552,7 +1550,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         LineNotify.authorize_code = "";          //驗證碼
                         LineNotify.Client_ID = strClient_ID;     //LINE申請服務識別碼
                         LineNotify.CREATE_ID = strUSER_ID;       //建立者
-                        LineNotify.CREATE_DT = Convert.ToDateTime(DateTime.Now);   //建立日期
+                        LineNotify.CREATE_DT = DateTime.Now;   //建立日期
                         Int32 LineNOTIFY_result = 0;
                         var p = (from b in db.LineNotify
                                  where b.Client_ID == LineNotify.Client_ID &&
@@ -1590,7 +1588,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                         String todoItem = "";
                         todoItem += String.Format("刪除完成，LINE發送訊息<{0}>。", String.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", Success_Number, Failure_number)) + System.Environment.NewLine;
                         for (Int32 j = 0; j < list.Count; j++) {
-                            todoItem += list[j].ToString() + System.Environment.NewLine;
+                            todoItem += list[j] + System.Environment.NewLine;
                         }
                         (sender as DevExpress.Web.ASPxGridView.ASPxGridView).JSProperties["cpUpdatedMessage"] = todoItem;
                     }
@@ -1649,7 +1647,7 @@ public partial class HQ_Repair : System.Web.UI.Page {
                 if (FILES.Length > 0) {
                     try {
                         JObject values = JObject.Parse(FILES);
-                        string[] itemFields = values.Properties().Select(item => item.Name.ToString()).ToArray();
+                        string[] itemFields = values.Properties().Select(item => item.Name).ToArray();
                         string[] itemValues = values.Properties().Select(item => item.Value.ToString()).ToArray();
 
                         if (values.Count > 0) {
